@@ -62,7 +62,7 @@ internal sealed class PressAnimator : MonoBehaviour
     // How far the base inside has matured (0 while empty or done).
     private float Look()
     {
-        if (_nview.GetZDO().GetInt(ZDOVars.s_content, 0) == 0 || ZNet.instance == null)
+        if (string.IsNullOrEmpty(_nview.GetZDO().GetString(ZDOVars.s_content, "")) || ZNet.instance == null)
         {
             return 0f;
         }
