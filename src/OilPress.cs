@@ -72,6 +72,8 @@ namespace WeaponOils
             // Replaces rather than appends, so registering twice leaves a single prefab and a
             // single menu entry.
             PieceReload.ReplacePrefab(scene, Prefab, vanilla != null ? vanilla : _table);
+            // Presses placed before a reload still carry the earlier load's components.
+            PieceReload.Reattach(scene, Prefab);
             // Cost, duration and conversions are read from settings each time, so a fresh prefab
             // picks up the current values.
             ApplyCost();
