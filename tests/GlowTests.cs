@@ -49,4 +49,17 @@ public class GlowTests : InGame
 
         Assert.True(drop.transform.Find("melvorio_oilglow").GetComponent<ParticleSystem>().isPlaying);
     }
+
+    [Fact]
+    public void Without_graphics_as_on_a_server_nothing_glows_or_sounds()
+    {
+        SystemInfo.SetGraphicsDevice(UnityEngine.Rendering.GraphicsDeviceType.Null);
+        ItemDrop.ItemData sword = Wield("SwordIron");
+        Use(Flask("ember"));
+        Wait(2f, 0.1f);
+
+        Assert.True(OilState.HasOil(sword));
+        Assert.Null(Held(Me).Find("melvorio_oilglow"));
+        Assert.Empty(Object.FindObjectsOfType<ZSFX>());
+    }
 }
