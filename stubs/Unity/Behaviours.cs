@@ -1,9 +1,7 @@
 // Stand-in for part of the Unity engine: Component, Behaviour and MonoBehaviour with their
-// messages (Awake, OnEnable, Start, Update, LateUpdate, OnDisable, OnDestroy), Invoke and simple
-// coroutines. Not the engine rebuilt: only the members the plug-in and the game stand-in call.
+// messages (Awake, OnEnable, Start, Update, LateUpdate, OnDisable, OnDestroy) and Invoke. Not the
+// engine rebuilt: only the members the plug-in and the game stand-in call.
 // The messages are driven by UnityEngine.Frames.
-using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 
@@ -32,31 +30,11 @@ namespace UnityEngine
             }
         }
 
-        public string tag
-        {
-            get => m_GameObject.tag;
-            set => m_GameObject.tag = value;
-        }
-
-        public bool CompareTag(string tag) => m_GameObject.CompareTag(tag);
-
         public T GetComponent<T>() => m_GameObject.GetComponent<T>();
-        public Component GetComponent(Type type) => m_GameObject.GetComponent(type);
-        public bool TryGetComponent<T>(out T component) => m_GameObject.TryGetComponent(out component);
-        public T[] GetComponents<T>() => m_GameObject.GetComponents<T>();
-        public Component[] GetComponents(Type type) => m_GameObject.GetComponents(type);
-        public void GetComponents<T>(List<T> results) => m_GameObject.GetComponents(results);
         public T GetComponentInChildren<T>() => m_GameObject.GetComponentInChildren<T>(false);
-        public T GetComponentInChildren<T>(bool includeInactive) => m_GameObject.GetComponentInChildren<T>(includeInactive);
-        public Component GetComponentInChildren(Type type, bool includeInactive = false) => m_GameObject.GetComponentInChildren(type, includeInactive);
         public T[] GetComponentsInChildren<T>() => m_GameObject.GetComponentsInChildren<T>(false);
         public T[] GetComponentsInChildren<T>(bool includeInactive) => m_GameObject.GetComponentsInChildren<T>(includeInactive);
-        public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) => m_GameObject.GetComponentsInChildren(includeInactive, results);
-        public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) => m_GameObject.GetComponentsInChildren(type, includeInactive);
         public T GetComponentInParent<T>() => m_GameObject.GetComponentInParent<T>(false);
-        public T GetComponentInParent<T>(bool includeInactive) => m_GameObject.GetComponentInParent<T>(includeInactive);
-        public Component GetComponentInParent(Type type, bool includeInactive = false) => m_GameObject.GetComponentInParent(type, includeInactive);
-        public T[] GetComponentsInParent<T>(bool includeInactive = false) => m_GameObject.GetComponentsInParent<T>(includeInactive);
 
         /// <summary>Just put on a GameObject (by AddComponent, the GameObject's constructor or a clone).</summary>
         internal virtual void OnAttached() { }
@@ -105,16 +83,12 @@ namespace UnityEngine
         private bool m_On;
         internal bool m_Started;
         private readonly List<PendingInvoke> m_Invokes = new List<PendingInvoke>();
-        private readonly List<Coroutine> m_Coroutines = new List<Coroutine>();
 
         private sealed class PendingInvoke
         {
             public string Method;
             public double Due;
-            public float Repeat;
         }
-
-        internal bool Awoken => m_Awoken;
 
         internal override void OnAttached() => s_All.Add(this);
 
@@ -168,7 +142,6 @@ namespace UnityEngine
                 Messages.Call(this, "OnDestroy");
             }
             m_Invokes.Clear();
-            m_Coroutines.Clear();
             s_All.Remove(this);
         }
 
@@ -178,17 +151,9 @@ namespace UnityEngine
         // ---- Invoke ----
 
         public void Invoke(string methodName, float time) =>
-            m_Invokes.Add(new PendingInvoke { Method = methodName, Due = Time.m_Time + time, Repeat = -1f });
+            m_Invokes.Add(new PendingInvoke { Method = methodName, Due = Time.m_Time + time });
 
-        public void InvokeRepeating(string methodName, float time, float repeatRate) =>
-            m_Invokes.Add(new PendingInvoke { Method = methodName, Due = Time.m_Time + time, Repeat = repeatRate });
-
-        public void CancelInvoke() => m_Invokes.Clear();
-        public void CancelInvoke(string methodName) => m_Invokes.RemoveAll(i => i.Method == methodName);
-        public bool IsInvoking() => m_Invokes.Count > 0;
-        public bool IsInvoking(string methodName) => m_Invokes.Any(i => i.Method == methodName);
-
-        /// <summary>Calls the invokes that are due by now (each at most once a frame).</summary>
+        /// <summary>Calls the invokes that are due by now.</summary>
         internal void RunInvokes()
         {
             if (m_Invokes.Count == 0 || m_GameObject == null || !m_GameObject.activeInHierarchy)
@@ -205,18 +170,7 @@ namespace UnityEngine
                 {
                     continue;
                 }
-                if (due.Repeat < 0f)
-                {
-                    m_Invokes.Remove(due);
-                }
-                else
-                {
-                    due.Due += Math.Max(due.Repeat, 1e-4f);
-                    if (due.Due <= Time.m_Time)
-                    {
-                        due.Due = Time.m_Time + Math.Max(due.Repeat, 1e-4f);
-                    }
-                }
+                m_Invokes.Remove(due);
                 if (Messages.Find(GetType(), due.Method) == null)
                 {
                     Debug.LogError("Trying to Invoke method: " + GetType().Name + "." + due.Method + " couldn't be called.");
@@ -224,77 +178,6 @@ namespace UnityEngine
                 }
                 Messages.Call(this, due.Method);
             }
-        }
-
-        // ---- Coroutines (stepped after Update: yield null waits a frame, WaitForSeconds waits game time) ----
-
-        public Coroutine StartCoroutine(IEnumerator routine)
-        {
-            var co = new Coroutine(routine);
-            m_Coroutines.Add(co);
-            co.Step(this);
-            return co;
-        }
-
-        public void StopCoroutine(Coroutine routine) => m_Coroutines.Remove(routine);
-        public void StopCoroutine(IEnumerator routine) => m_Coroutines.RemoveAll(c => c.Routine == routine);
-        public void StopAllCoroutines() => m_Coroutines.Clear();
-
-        internal void RunCoroutines()
-        {
-            foreach (Coroutine co in m_Coroutines.ToArray())
-            {
-                if (m_Destroyed)
-                {
-                    return;
-                }
-                if (m_Coroutines.Contains(co) && co.WaitUntil <= Time.m_Time)
-                {
-                    co.Step(this);
-                }
-            }
-        }
-
-        internal void EndCoroutine(Coroutine co) => m_Coroutines.Remove(co);
-
-        public static void print(object message) => Debug.Log(message);
-    }
-
-    public class YieldInstruction { }
-
-    public sealed class WaitForSeconds : YieldInstruction
-    {
-        internal readonly float m_Seconds;
-        public WaitForSeconds(float seconds) => m_Seconds = seconds;
-    }
-
-    public sealed class WaitForEndOfFrame : YieldInstruction { }
-
-    public sealed class Coroutine : YieldInstruction
-    {
-        internal readonly IEnumerator Routine;
-        internal double WaitUntil;
-
-        internal Coroutine(IEnumerator routine) => Routine = routine;
-
-        internal void Step(MonoBehaviour owner)
-        {
-            bool more;
-            try
-            {
-                more = Routine.MoveNext();
-            }
-            catch (Exception e)
-            {
-                Debug.LogException(e, owner);
-                more = false;
-            }
-            if (!more)
-            {
-                owner.EndCoroutine(this);
-                return;
-            }
-            WaitUntil = Routine.Current is WaitForSeconds wait ? Time.m_Time + wait.m_Seconds : Time.m_Time + 1e-9;
         }
     }
 }

@@ -9,43 +9,24 @@ namespace UnityEngine
     public static class Time
     {
         internal static double m_Time;
-        internal static double m_Unscaled;
-        private static float _timeScale = 1f;
 
         public static float time => (float)m_Time;
-        public static double timeAsDouble => m_Time;
         public static float deltaTime { get; internal set; }
-        public static float unscaledDeltaTime { get; internal set; }
-        public static float smoothDeltaTime => deltaTime;
         public static int frameCount { get; internal set; }
-        public static float unscaledTime => (float)m_Unscaled;
-        public static double unscaledTimeAsDouble => m_Unscaled;
 
-        /// <summary>Advances with the simulated (unscaled) time, not the wall clock.</summary>
-        public static float realtimeSinceStartup => (float)m_Unscaled;
-        public static double realtimeSinceStartupAsDouble => m_Unscaled;
-        public static float timeSinceLevelLoad => (float)m_Time;
-        public static float fixedTime => (float)m_Time;
-        public static float fixedDeltaTime { get; set; } = 0.02f;
-        public static float fixedUnscaledDeltaTime => fixedDeltaTime;
-        public static float maximumDeltaTime { get; set; } = 0.3333333f;
-
-        public static float timeScale
-        {
-            get => _timeScale;
-            set => _timeScale = Math.Max(0f, value);
-        }
+        /// <summary>Advances with the simulated time, not the wall clock.</summary>
+        public static float realtimeSinceStartup => (float)m_Time;
     }
 
     /// <summary>
     /// The stand-in's player loop (not an engine type). Each frame: time moves on, due Invokes
-    /// run, then Start (for behaviours not started yet), Update, coroutines, the IK pass
+    /// run, then Start (for behaviours not started yet), Update, the IK pass
     /// (OnAnimatorIK(0) next to an enabled Animator), then LateUpdate. Each step walks a snapshot
     /// of the live behaviours, skipping any destroyed, disabled or inactive by then.
     /// </summary>
     public static class Frames
     {
-        /// <summary>Runs <paramref name="frames"/> frames of <paramref name="deltaTime"/> seconds (scaled by Time.timeScale).</summary>
+        /// <summary>Runs <paramref name="frames"/> frames of <paramref name="deltaTime"/> seconds.</summary>
         public static void Run(int frames = 1, float deltaTime = 1f / 30f)
         {
             for (int i = 0; i < frames; i++)
@@ -54,7 +35,7 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>Runs frames until at least <paramref name="seconds"/> of unscaled time have passed.</summary>
+        /// <summary>Runs frames until at least <paramref name="seconds"/> of time have passed.</summary>
         public static void RunFor(float seconds, float deltaTime = 1f / 30f)
         {
             if (deltaTime <= 0f)
@@ -66,10 +47,8 @@ namespace UnityEngine
 
         private static void Step(float dt)
         {
-            Time.unscaledDeltaTime = dt;
-            Time.deltaTime = dt * Time.timeScale;
-            Time.m_Unscaled += dt;
-            Time.m_Time += Time.deltaTime;
+            Time.deltaTime = dt;
+            Time.m_Time += dt;
             Time.frameCount++;
 
             foreach (MonoBehaviour b in MonoBehaviour.s_All.ToArray())
@@ -90,14 +69,6 @@ namespace UnityEngine
             }
 
             Each("Update");
-
-            foreach (MonoBehaviour b in MonoBehaviour.s_All.ToArray())
-            {
-                if (b.m_Started && b.Ticking)
-                {
-                    b.RunCoroutines();
-                }
-            }
 
             foreach (Animator animator in Animator.s_All.ToArray())
             {
@@ -130,8 +101,8 @@ namespace UnityEngine
 
         /// <summary>
         /// An empty world: every live GameObject and ScriptableObject is destroyed (with OnDestroy
-        /// as usual), Random reseeded, the render target, graphics device and the
-        /// captured log lines put back to their start. Time goes on, as it does in a process.
+        /// as usual), Random reseeded, the render target and graphics device put back to their
+        /// start. Time goes on, as it does in a process.
         /// </summary>
         public static void Reset()
         {
@@ -154,7 +125,6 @@ namespace UnityEngine
             Random.InitState(0);
             RenderTexture.active = null;
             SystemInfo.SetGraphicsDevice(Rendering.GraphicsDeviceType.Vulkan);
-            Debug.ClearLines();
         }
     }
 }

@@ -16,7 +16,6 @@ namespace UnityEngine
         internal bool m_Active = true;
         private bool m_Dying;
         private Transform m_Transform;
-        private string m_Tag = "Untagged";
 
         public GameObject() : this("New Game Object") { }
 
@@ -28,25 +27,8 @@ namespace UnityEngine
             Attach(m_Transform);
         }
 
-        public GameObject(string name, params Type[] components) : this(name)
-        {
-            foreach (Type type in components)
-            {
-                AddComponent(type);
-            }
-        }
-
-        public GameObject gameObject => this;
         public Transform transform => m_Transform;
         public int layer { get; set; }
-
-        public string tag
-        {
-            get => m_Tag;
-            set => m_Tag = value ?? "Untagged";
-        }
-
-        public bool CompareTag(string tag) => m_Tag == tag;
 
         public bool activeSelf => m_Active;
 
@@ -121,26 +103,7 @@ namespace UnityEngine
 
         public Component GetComponent(Type type) => m_Components.FirstOrDefault(type.IsInstanceOfType);
 
-        public bool TryGetComponent<T>(out T component)
-        {
-            component = GetComponent<T>();
-            return component != null;
-        }
-
-        public bool TryGetComponent(Type type, out Component component)
-        {
-            component = GetComponent(type);
-            return component != null;
-        }
-
         public T[] GetComponents<T>() => m_Components.OfType<T>().ToArray();
-        public Component[] GetComponents(Type type) => m_Components.Where(type.IsInstanceOfType).ToArray();
-
-        public void GetComponents<T>(List<T> results)
-        {
-            results.Clear();
-            results.AddRange(GetComponents<T>());
-        }
 
         public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
         public T GetComponentInChildren<T>(bool includeInactive) => (T)(object)GetComponentInChildren(typeof(T), includeInactive);
@@ -158,19 +121,8 @@ namespace UnityEngine
             return null;
         }
 
-        public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
         public T[] GetComponentsInChildren<T>(bool includeInactive) => Tree(includeInactive).SelectMany(go => go.GetComponents<T>()).ToArray();
 
-        public void GetComponentsInChildren<T>(bool includeInactive, List<T> results)
-        {
-            results.Clear();
-            results.AddRange(GetComponentsInChildren<T>(includeInactive));
-        }
-
-        public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) =>
-            Tree(includeInactive).SelectMany(go => go.GetComponents(type)).ToArray();
-
-        public T GetComponentInParent<T>() => GetComponentInParent<T>(false);
         public T GetComponentInParent<T>(bool includeInactive) => (T)(object)GetComponentInParent(typeof(T), includeInactive);
 
         public Component GetComponentInParent(Type type, bool includeInactive = false)
@@ -190,19 +142,6 @@ namespace UnityEngine
             return null;
         }
 
-        public T[] GetComponentsInParent<T>(bool includeInactive = false)
-        {
-            var found = new List<T>();
-            for (Transform t = m_Transform; t != null; t = t.m_Parent)
-            {
-                if (includeInactive || t.gameObject.activeInHierarchy)
-                {
-                    found.AddRange(t.gameObject.GetComponents<T>());
-                }
-            }
-            return found.ToArray();
-        }
-
         /// <summary>This object and its descendants, depth first, skipping inactive ones unless asked.</summary>
         internal IEnumerable<GameObject> Tree(bool includeInactive)
         {
@@ -219,32 +158,6 @@ namespace UnityEngine
                 }
             }
         }
-
-        public static GameObject Find(string name)
-        {
-            if (name != null && name.Contains("/"))
-            {
-                string path = name.TrimStart('/');
-                int slash = path.IndexOf('/');
-                foreach (GameObject root in s_All.ToArray())
-                {
-                    if (root.transform.parent == null && root.name == path.Substring(0, slash) && root.activeInHierarchy)
-                    {
-                        Transform found = root.transform.Find(path.Substring(slash + 1));
-                        if (found != null && found.gameObject.activeInHierarchy)
-                        {
-                            return found.gameObject;
-                        }
-                    }
-                }
-                return null;
-            }
-            return s_All.FirstOrDefault(go => go.name == name && go.activeInHierarchy);
-        }
-
-        public static GameObject FindWithTag(string tag) => s_All.FirstOrDefault(go => go.m_Tag == tag && go.activeInHierarchy);
-        public static GameObject FindGameObjectWithTag(string tag) => FindWithTag(tag);
-        public static GameObject[] FindGameObjectsWithTag(string tag) => s_All.Where(go => go.m_Tag == tag && go.activeInHierarchy).ToArray();
 
         // ---- Activity and destruction ----
 

@@ -29,10 +29,6 @@ namespace UnityEngine
             set => m_Name = value ?? "";
         }
 
-        public HideFlags hideFlags { get; set; }
-
-        public int GetInstanceID() => m_InstanceID;
-
         /// <summary>Null, or destroyed.</summary>
         private static bool IsNull(Object o) => ReferenceEquals(o, null) || o.m_Destroyed;
 
@@ -48,22 +44,11 @@ namespace UnityEngine
 
         public static bool operator !=(Object a, Object b) => !(a == b);
 
-        public static implicit operator bool(Object exists) => !IsNull(exists);
-
         public override bool Equals(object other) => other == null ? m_Destroyed : ReferenceEquals(this, other);
         public override int GetHashCode() => m_InstanceID;
         public override string ToString() => m_Destroyed ? "null" : name + " (" + GetType().FullName + ")";
 
         // ---- Instantiate ----
-
-        public static Object Instantiate(Object original) => Clone(original, null, false, null, null);
-        public static Object Instantiate(Object original, Transform parent) => Clone(original, parent, false, null, null);
-        public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace) =>
-            Clone(original, parent, instantiateInWorldSpace, null, null);
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) =>
-            Clone(original, null, false, position, rotation);
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent) =>
-            Clone(original, parent, false, position, rotation);
 
         public static T Instantiate<T>(T original) where T : Object => (T)Clone(original, null, false, null, null);
         public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Clone(original, parent, false, null, null);
@@ -71,8 +56,6 @@ namespace UnityEngine
             (T)Clone(original, parent, worldPositionStays, null, null);
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object =>
             (T)Clone(original, null, false, position, rotation);
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object =>
-            (T)Clone(original, parent, false, position, rotation);
 
         private static Object Clone(Object original, Transform parent, bool worldStays, Vector3? position, Quaternion? rotation)
         {
@@ -136,7 +119,6 @@ namespace UnityEngine
         {
             var copy = new GameObject(source.name);
             copy.layer = source.layer;
-            copy.tag = source.tag;
             copy.m_Active = source.activeSelf;
             map[source] = copy;
             map[source.transform] = copy.transform;
@@ -164,9 +146,6 @@ namespace UnityEngine
         // ---- Destroy ----
 
         public static void Destroy(Object obj) => DestroyImmediate(obj);
-
-        /// <summary>Immediate in this stand-in, whatever the delay.</summary>
-        public static void Destroy(Object obj, float t) => DestroyImmediate(obj);
 
         public static void DestroyImmediate(Object obj) => DestroyImmediate(obj, false);
 
@@ -201,13 +180,9 @@ namespace UnityEngine
 
         // ---- Find ----
 
-        public static T FindObjectOfType<T>() where T : Object => FindObjectsOfType<T>().FirstOrDefault();
-        public static T FindObjectOfType<T>(bool includeInactive) where T : Object => FindObjectsOfType<T>(includeInactive).FirstOrDefault();
         public static T[] FindObjectsOfType<T>() where T : Object => FindObjectsOfType<T>(false);
         public static T[] FindObjectsOfType<T>(bool includeInactive) where T : Object =>
             FindObjectsOfType(typeof(T), includeInactive).Cast<T>().ToArray();
-        public static Object FindObjectOfType(Type type) => FindObjectsOfType(type).FirstOrDefault();
-        public static Object[] FindObjectsOfType(Type type) => FindObjectsOfType(type, false);
 
         public static Object[] FindObjectsOfType(Type type, bool includeInactive)
         {
@@ -227,20 +202,6 @@ namespace UnityEngine
             found.AddRange(ScriptableObject.s_All.Where(s => s != null && type.IsInstanceOfType(s)));
             return found.ToArray();
         }
-    }
-
-    [Flags]
-    public enum HideFlags
-    {
-        None = 0,
-        HideInHierarchy = 1,
-        HideInInspector = 2,
-        DontSaveInEditor = 4,
-        NotEditable = 8,
-        DontSaveInBuild = 16,
-        DontUnloadUnusedAsset = 32,
-        DontSave = 52,
-        HideAndDontSave = 61
     }
 
     /// <summary>Data assets: created by CreateInstance (which calls Awake and OnEnable), cloned by Instantiate.</summary>
@@ -464,8 +425,6 @@ namespace UnityEngine
             }
         }
 
-        internal static bool Has(Object target, string name) => Find(target.GetType(), name) != null;
-
         /// <summary>Calls the message if the type has it; an exception it throws is logged, as the engine does.</summary>
         internal static void Call(Object target, string name, params object[] args)
         {
@@ -476,12 +435,7 @@ namespace UnityEngine
             }
             try
             {
-                object result = method.Invoke(target, method.GetParameters().Length == 0 ? null : args);
-                // A message written as a coroutine (IEnumerator Start()) runs as one.
-                if (result is System.Collections.IEnumerator routine && target is MonoBehaviour behaviour)
-                {
-                    behaviour.StartCoroutine(routine);
-                }
+                method.Invoke(target, method.GetParameters().Length == 0 ? null : args);
             }
             catch (TargetInvocationException e) when (e.InnerException != null)
             {

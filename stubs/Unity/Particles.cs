@@ -9,35 +9,19 @@ namespace UnityEngine
     public enum ParticleSystemScalingMode
     {
         Hierarchy,
-        Local,
-        Shape
+        Local
     }
 
     public enum ParticleSystemSimulationSpace
     {
         Local,
-        World,
-        Custom
+        World
     }
 
     public enum ParticleSystemShapeType
     {
-        Sphere,
-        Hemisphere,
         Cone,
-        Box,
-        Mesh,
-        ConeVolume,
-        Circle,
-        SingleSidedEdge,
-        MeshRenderer,
-        SkinnedMeshRenderer,
-        BoxShell,
-        BoxEdge,
-        Donut,
-        Rectangle,
-        Sprite,
-        SpriteRenderer
+        Box
     }
 
     public enum ParticleSystemStopBehavior
@@ -50,42 +34,17 @@ namespace UnityEngine
     {
         Constant,
         Curve,
-        TwoCurves,
         TwoConstants
     }
 
     public enum ParticleSystemGradientMode
     {
         Color,
-        Gradient,
-        TwoColors,
-        TwoGradients,
-        RandomColor
-    }
-
-    public enum ParticleSystemRenderMode
-    {
-        Billboard,
-        Stretch,
-        HorizontalBillboard,
-        VerticalBillboard,
-        Mesh,
-        None
+        Gradient
     }
 
     public class ParticleSystemRenderer : Renderer
     {
-        [SerializeField] private ParticleSystemRenderMode m_RenderMode = ParticleSystemRenderMode.Billboard;
-        [SerializeField] private Mesh m_Mesh;
-        [SerializeField] private float m_MinParticleSize;
-        [SerializeField] private float m_MaxParticleSize = 0.5f;
-        [SerializeField] private Material m_TrailMaterial;
-
-        public ParticleSystemRenderMode renderMode { get => m_RenderMode; set => m_RenderMode = value; }
-        public Mesh mesh { get => m_Mesh; set => m_Mesh = value; }
-        public float minParticleSize { get => m_MinParticleSize; set => m_MinParticleSize = value; }
-        public float maxParticleSize { get => m_MaxParticleSize; set => m_MaxParticleSize = value; }
-        public Material trailMaterial { get => m_TrailMaterial; set => m_TrailMaterial = value; }
     }
 
     public class ParticleSystem : Component
@@ -95,39 +54,26 @@ namespace UnityEngine
         internal sealed class Settings
         {
             // main
-            public float duration = 5f;
             public bool loop = true;
-            public bool prewarm;
-            public MinMaxCurve startDelay = 0f;
             public MinMaxCurve startLifetime = 5f;
             public MinMaxCurve startSpeed = 5f;
             public MinMaxCurve startSize = 1f;
-            public MinMaxCurve startRotation = 0f;
             public MinMaxGradient startColor = Color.white;
             public MinMaxCurve gravityModifier = 0f;
             public ParticleSystemSimulationSpace simulationSpace = ParticleSystemSimulationSpace.Local;
-            public Transform customSimulationSpace;
-            public float simulationSpeed = 1f;
             public ParticleSystemScalingMode scalingMode = ParticleSystemScalingMode.Local;
             public bool playOnAwake = true;
             public int maxParticles = 1000;
 
             // emission
-            public bool emissionEnabled = true;
             public MinMaxCurve rateOverTime = 10f;
-            public MinMaxCurve rateOverDistance = 0f;
 
             // shape
             public bool shapeEnabled = true;
             public ParticleSystemShapeType shapeType = ParticleSystemShapeType.Cone;
             public Vector3 shapePosition = Vector3.zero;
-            public Vector3 shapeRotation = Vector3.zero;
             public Vector3 shapeScale = Vector3.one;
-            public float radius = 1f;
-            public float angle = 25f;
-            public float arc = 360f;
             public float randomDirectionAmount;
-            public Mesh shapeMesh;
 
             // colour over lifetime
             public bool colorOverLifetimeEnabled;
@@ -142,7 +88,6 @@ namespace UnityEngine
 
         private bool m_Awoken;
         private bool m_Playing;
-        private bool m_Paused;
 
         internal override void OnAdded()
         {
@@ -170,49 +115,23 @@ namespace UnityEngine
         public ColorOverLifetimeModule colorOverLifetime => new ColorOverLifetimeModule(this);
         public SizeOverLifetimeModule sizeOverLifetime => new SizeOverLifetimeModule(this);
 
-        public bool isPlaying => m_Playing && !m_Paused;
-        public bool isEmitting => m_Playing && !m_Paused;
-        public bool isStopped => !m_Playing;
-        public bool isPaused => m_Paused;
-
-        /// <summary>Always 0: no particle is simulated.</summary>
-        public int particleCount => 0;
-        public float time { get; set; }
-
-        public void Play() => Play(true);
+        public bool isPlaying => m_Playing;
 
         public void Play(bool withChildren)
         {
             foreach (ParticleSystem ps in Systems(withChildren))
             {
                 ps.m_Playing = true;
-                ps.m_Paused = false;
             }
         }
-
-        public void Stop() => Stop(true, ParticleSystemStopBehavior.StopEmitting);
-        public void Stop(bool withChildren) => Stop(withChildren, ParticleSystemStopBehavior.StopEmitting);
 
         public void Stop(bool withChildren, ParticleSystemStopBehavior stopBehavior)
         {
             foreach (ParticleSystem ps in Systems(withChildren))
             {
                 ps.m_Playing = false;
-                ps.m_Paused = false;
             }
         }
-
-        public void Pause(bool withChildren = true)
-        {
-            foreach (ParticleSystem ps in Systems(withChildren))
-            {
-                ps.m_Paused = ps.m_Playing;
-            }
-        }
-
-        public void Clear(bool withChildren = true) { }
-        public void Emit(int count) { }
-        public void Simulate(float t, bool withChildren = true, bool restart = true) { }
 
         private ParticleSystem[] Systems(bool withChildren) =>
             withChildren ? GetComponentsInChildren<ParticleSystem>(true) : new[] { this };
@@ -223,23 +142,13 @@ namespace UnityEngine
             internal MainModule(ParticleSystem system) => m_System = system;
             private Settings S => m_System.m_Settings;
 
-            public float duration { get => S.duration; set => S.duration = value; }
             public bool loop { get => S.loop; set => S.loop = value; }
-            public bool prewarm { get => S.prewarm; set => S.prewarm = value; }
-            public MinMaxCurve startDelay { get => S.startDelay; set => S.startDelay = value; }
             public MinMaxCurve startLifetime { get => S.startLifetime; set => S.startLifetime = value; }
-            public float startLifetimeMultiplier { get => S.startLifetime.curveMultiplier; set => S.startLifetime.curveMultiplier = value; }
             public MinMaxCurve startSpeed { get => S.startSpeed; set => S.startSpeed = value; }
-            public float startSpeedMultiplier { get => S.startSpeed.curveMultiplier; set => S.startSpeed.curveMultiplier = value; }
             public MinMaxCurve startSize { get => S.startSize; set => S.startSize = value; }
-            public float startSizeMultiplier { get => S.startSize.curveMultiplier; set => S.startSize.curveMultiplier = value; }
-            public MinMaxCurve startRotation { get => S.startRotation; set => S.startRotation = value; }
             public MinMaxGradient startColor { get => S.startColor; set => S.startColor = value; }
             public MinMaxCurve gravityModifier { get => S.gravityModifier; set => S.gravityModifier = value; }
-            public float gravityModifierMultiplier { get => S.gravityModifier.curveMultiplier; set => S.gravityModifier.curveMultiplier = value; }
             public ParticleSystemSimulationSpace simulationSpace { get => S.simulationSpace; set => S.simulationSpace = value; }
-            public Transform customSimulationSpace { get => S.customSimulationSpace; set => S.customSimulationSpace = value; }
-            public float simulationSpeed { get => S.simulationSpeed; set => S.simulationSpeed = value; }
             public ParticleSystemScalingMode scalingMode { get => S.scalingMode; set => S.scalingMode = value; }
             public bool playOnAwake { get => S.playOnAwake; set => S.playOnAwake = value; }
             public int maxParticles { get => S.maxParticles; set => S.maxParticles = value; }
@@ -251,10 +160,7 @@ namespace UnityEngine
             internal EmissionModule(ParticleSystem system) => m_System = system;
             private Settings S => m_System.m_Settings;
 
-            public bool enabled { get => S.emissionEnabled; set => S.emissionEnabled = value; }
             public MinMaxCurve rateOverTime { get => S.rateOverTime; set => S.rateOverTime = value; }
-            public float rateOverTimeMultiplier { get => S.rateOverTime.curveMultiplier; set => S.rateOverTime.curveMultiplier = value; }
-            public MinMaxCurve rateOverDistance { get => S.rateOverDistance; set => S.rateOverDistance = value; }
         }
 
         public struct ShapeModule
@@ -266,13 +172,8 @@ namespace UnityEngine
             public bool enabled { get => S.shapeEnabled; set => S.shapeEnabled = value; }
             public ParticleSystemShapeType shapeType { get => S.shapeType; set => S.shapeType = value; }
             public Vector3 position { get => S.shapePosition; set => S.shapePosition = value; }
-            public Vector3 rotation { get => S.shapeRotation; set => S.shapeRotation = value; }
             public Vector3 scale { get => S.shapeScale; set => S.shapeScale = value; }
-            public float radius { get => S.radius; set => S.radius = value; }
-            public float angle { get => S.angle; set => S.angle = value; }
-            public float arc { get => S.arc; set => S.arc = value; }
             public float randomDirectionAmount { get => S.randomDirectionAmount; set => S.randomDirectionAmount = value; }
-            public Mesh mesh { get => S.shapeMesh; set => S.shapeMesh = value; }
         }
 
         public struct ColorOverLifetimeModule
@@ -293,7 +194,6 @@ namespace UnityEngine
 
             public bool enabled { get => S.sizeOverLifetimeEnabled; set => S.sizeOverLifetimeEnabled = value; }
             public MinMaxCurve size { get => S.sizeOverLifetime; set => S.sizeOverLifetime = value; }
-            public float sizeMultiplier { get => S.sizeOverLifetime.curveMultiplier; set => S.sizeOverLifetime.curveMultiplier = value; }
         }
 
         /// <summary>A constant, a random pick between two constants, or a curve (or two) times a multiplier.</summary>
@@ -330,56 +230,6 @@ namespace UnityEngine
                 m_CurveMax = curve;
             }
 
-            public MinMaxCurve(float multiplier, AnimationCurve min, AnimationCurve max) : this(0f)
-            {
-                m_Mode = ParticleSystemCurveMode.TwoCurves;
-                m_CurveMultiplier = multiplier;
-                m_CurveMin = min;
-                m_CurveMax = max;
-            }
-
-            public ParticleSystemCurveMode mode { get => m_Mode; set => m_Mode = value; }
-
-            /// <summary>The constant; for curves the multiplier.</summary>
-            public float curveMultiplier
-            {
-                get => m_Mode == ParticleSystemCurveMode.Constant ? m_ConstantMax : m_CurveMultiplier;
-                set
-                {
-                    if (m_Mode == ParticleSystemCurveMode.Constant)
-                    {
-                        m_ConstantMax = value;
-                    }
-                    else
-                    {
-                        m_CurveMultiplier = value;
-                    }
-                }
-            }
-
-            public float constant { get => m_ConstantMax; set => m_ConstantMax = value; }
-            public float constantMin { get => m_ConstantMin; set => m_ConstantMin = value; }
-            public float constantMax { get => m_ConstantMax; set => m_ConstantMax = value; }
-            public AnimationCurve curve { get => m_CurveMax; set => m_CurveMax = value; }
-            public AnimationCurve curveMin { get => m_CurveMin; set => m_CurveMin = value; }
-            public AnimationCurve curveMax { get => m_CurveMax; set => m_CurveMax = value; }
-
-            /// <summary>The value at a normalised time, lerp choosing between min and max.</summary>
-            public float Evaluate(float time, float lerpFactor = 1f)
-            {
-                switch (m_Mode)
-                {
-                    case ParticleSystemCurveMode.Constant:
-                        return m_ConstantMax;
-                    case ParticleSystemCurveMode.TwoConstants:
-                        return Mathf.Lerp(m_ConstantMin, m_ConstantMax, lerpFactor);
-                    case ParticleSystemCurveMode.Curve:
-                        return (m_CurveMax?.Evaluate(time) ?? 0f) * m_CurveMultiplier;
-                    default:
-                        return Mathf.Lerp(m_CurveMin?.Evaluate(time) ?? 0f, m_CurveMax?.Evaluate(time) ?? 0f, lerpFactor) * m_CurveMultiplier;
-                }
-            }
-
             public static implicit operator MinMaxCurve(float constant) => new MinMaxCurve(constant);
         }
 
@@ -402,47 +252,10 @@ namespace UnityEngine
                 m_GradientMax = null;
             }
 
-            public MinMaxGradient(Color min, Color max) : this(max)
-            {
-                m_Mode = ParticleSystemGradientMode.TwoColors;
-                m_ColorMin = min;
-            }
-
             public MinMaxGradient(Gradient gradient) : this(Color.white)
             {
                 m_Mode = ParticleSystemGradientMode.Gradient;
                 m_GradientMax = gradient;
-            }
-
-            public MinMaxGradient(Gradient min, Gradient max) : this(Color.white)
-            {
-                m_Mode = ParticleSystemGradientMode.TwoGradients;
-                m_GradientMin = min;
-                m_GradientMax = max;
-            }
-
-            public ParticleSystemGradientMode mode { get => m_Mode; set => m_Mode = value; }
-            public Color color { get => m_ColorMax; set => m_ColorMax = value; }
-            public Color colorMin { get => m_ColorMin; set => m_ColorMin = value; }
-            public Color colorMax { get => m_ColorMax; set => m_ColorMax = value; }
-            public Gradient gradient { get => m_GradientMax; set => m_GradientMax = value; }
-            public Gradient gradientMin { get => m_GradientMin; set => m_GradientMin = value; }
-            public Gradient gradientMax { get => m_GradientMax; set => m_GradientMax = value; }
-
-            public Color Evaluate(float time, float lerpFactor = 1f)
-            {
-                switch (m_Mode)
-                {
-                    case ParticleSystemGradientMode.Color:
-                        return m_ColorMax;
-                    case ParticleSystemGradientMode.TwoColors:
-                        return Color.Lerp(m_ColorMin, m_ColorMax, lerpFactor);
-                    case ParticleSystemGradientMode.Gradient:
-                    case ParticleSystemGradientMode.RandomColor:
-                        return m_GradientMax?.Evaluate(time) ?? Color.white;
-                    default:
-                        return Color.Lerp(m_GradientMin?.Evaluate(time) ?? Color.white, m_GradientMax?.Evaluate(time) ?? Color.white, lerpFactor);
-                }
             }
 
             public static implicit operator MinMaxGradient(Color color) => new MinMaxGradient(color);
