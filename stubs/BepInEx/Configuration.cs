@@ -44,7 +44,6 @@ namespace BepInEx.Configuration
         public Type ValueType { get; }
         protected AcceptableValueBase(Type valueType) => ValueType = valueType;
         public abstract object Clamp(object value);
-        public abstract bool IsValid(object value);
         public abstract string ToDescriptionString();
     }
 
@@ -66,7 +65,6 @@ namespace BepInEx.Configuration
             return value;
         }
 
-        public override bool IsValid(object value) => MinValue.CompareTo(value) <= 0 && MaxValue.CompareTo(value) >= 0;
         public override string ToDescriptionString() => $"# Acceptable value range: From {Write(MinValue)} to {Write(MaxValue)}";
         private static string Write(object v) => Convert.ToString(v, CultureInfo.InvariantCulture);
     }
@@ -157,9 +155,6 @@ namespace BepInEx.Configuration
             else if (saveOnInit) Save();
         }
 
-        public IEnumerable<ConfigDefinition> Keys => _entries.Keys;
-        public ConfigEntryBase this[ConfigDefinition key] => _entries[key];
-
         public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, string description) =>
             Bind(new ConfigDefinition(section, key), defaultValue, new ConfigDescription(description));
 
@@ -178,12 +173,6 @@ namespace BepInEx.Configuration
             }
             if (SaveOnConfigSet) Save();
             return entry;
-        }
-
-        public bool TryGetEntry<T>(ConfigDefinition definition, out ConfigEntry<T> entry)
-        {
-            entry = _entries.TryGetValue(definition, out var e) ? e as ConfigEntry<T> : null;
-            return entry != null;
         }
 
         public void Reload()

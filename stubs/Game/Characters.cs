@@ -207,7 +207,6 @@ public class Character : MonoBehaviour
     public bool IsTamed() => m_tamed;
     public bool IsDead() => m_hp <= 0f;
     public float GetHealth() => m_hp;
-    public float GetMaxHealth() => m_health;
     public void SetHealth(float hp) => m_hp = Mathf.Min(hp, m_health);
     public HitData.DamageModifiers GetDamageModifiers() => m_damageModifiers;
     public virtual bool InAttack() => false;
@@ -298,16 +297,6 @@ public class Humanoid : Character
         if (m_hiddenRightItem == item) m_hiddenRightItem = null;
         if (m_hiddenLeftItem == item) m_hiddenLeftItem = null;
         item.m_equipped = false;
-        SetupVisEquipment();
-    }
-
-    /// <summary>Puts what the hands hold on the back.</summary>
-    public void HideHandItems()
-    {
-        m_hiddenRightItem = m_rightItem;
-        m_hiddenLeftItem = m_leftItem;
-        m_rightItem = null;
-        m_leftItem = null;
         SetupVisEquipment();
     }
 

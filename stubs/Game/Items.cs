@@ -63,7 +63,6 @@ public class ItemDrop : MonoBehaviour
         public int m_stack = 1;
         public float m_durability = 100f;
         public int m_quality = 1;
-        public int m_variant;
         public SharedData m_shared = new SharedData();
         [NonSerialized] public Dictionary<string, string> m_customData = new Dictionary<string, string>();
         [NonSerialized] public bool m_equipped;
@@ -91,7 +90,6 @@ public class ItemDrop : MonoBehaviour
             public ItemType m_itemType = ItemType.Misc;
             public Sprite[] m_icons = new Sprite[0];
             public int m_maxStackSize = 1;
-            public float m_weight = 1f;
             public int m_maxQuality = 1;
             public float m_maxDurability = 100f;
             public float m_durabilityPerLevel = 50f;
@@ -123,8 +121,6 @@ public class ItemDrop : MonoBehaviour
         public bool IsEquipable() => IsWeapon() || m_shared.m_itemType == ItemType.Shield
             || m_shared.m_itemType == ItemType.Tool;
 
-        public HitData.DamageTypes GetDamage() => GetDamage(m_quality, 0f);
-
         public HitData.DamageTypes GetDamage(int quality, float worldLevel)
         {
             HitData.DamageTypes damage = m_shared.m_damages;
@@ -136,8 +132,6 @@ public class ItemDrop : MonoBehaviour
             (m_shared.m_blockPower + Math.Max(0, quality - 1) * m_shared.m_blockPowerPerLevel) * (1f + skillFactor);
 
         public float GetMaxDurability() => m_shared.m_maxDurability + Math.Max(0, m_quality - 1) * m_shared.m_durabilityPerLevel;
-
-        public string GetTooltip(int stackOverride = -1) => GetTooltip(this, m_quality, false, 0f, stackOverride, false);
 
         public static string GetTooltip(ItemData item, int qualityLevel, bool crafting, float worldLevel, int stackOverride, bool compact)
         {
@@ -238,7 +232,6 @@ public class Recipe : ScriptableObject
     public int m_amount = 1;
     public bool m_enabled = true;
     public CraftingStation m_craftingStation;
-    public CraftingStation m_repairStation;
     public int m_minStationLevel = 1;
     public Piece.Requirement[] m_resources = new Piece.Requirement[0];
 }
@@ -330,7 +323,6 @@ public class ObjectDB : MonoBehaviour
     public GameObject GetItemPrefab(string name) => GetItemPrefab(name.GetStableHashCode());
     public GameObject GetItemPrefab(int hash) => m_itemByHash.TryGetValue(hash, out GameObject item) ? item : null;
     public StatusEffect GetStatusEffect(int nameHash) => m_StatusEffects.Find(se => se != null && se.NameHash() == nameHash);
-    public Recipe GetRecipe(ItemDrop.ItemData item) => m_recipes.Find(r => r.m_item != null && r.m_item.m_itemData.m_shared.m_name == item.m_shared.m_name);
 }
 
 /// <summary>The crafting window: crafts or upgrades the chosen recipe.</summary>

@@ -44,8 +44,6 @@ public class Localization
         s_instance.SetLanguage("English");
     }
 
-    public static void Shutdown() => s_instance = null;
-
     public string GetSelectedLanguage() => m_language;
 
     public void SetLanguage(string language)

@@ -39,7 +39,6 @@ public struct ZDOID : IEquatable<ZDOID>
         ID = id;
     }
 
-    public bool IsNone() => UserID == 0 && ID == 0;
     public bool Equals(ZDOID other) => UserID == other.UserID && ID == other.ID;
     public override bool Equals(object obj) => obj is ZDOID other && Equals(other);
     public override int GetHashCode() => UserID.GetHashCode() ^ (int)ID;
@@ -64,7 +63,6 @@ public class ZDO
     }
 
     public int GetPrefab() => m_prefab;
-    public long GetOwner() => m_owner;
     public void SetOwner(long uid) => m_owner = uid;
     public bool IsOwner() => m_owner == (ZNet.instance != null ? ZNet.instance.GetUID() : 0);
 
@@ -81,7 +79,6 @@ public class ZDO
 
     public int GetInt(string name, int defaultValue = 0) => Get(name.GetStableHashCode(), defaultValue);
     public int GetInt(int hash, int defaultValue = 0) => Get(hash, defaultValue);
-    public float GetFloat(string name, float defaultValue = 0f) => Get(name.GetStableHashCode(), defaultValue);
     public long GetLong(string name, long defaultValue = 0) => Get(name.GetStableHashCode(), defaultValue);
     public long GetLong(int hash, long defaultValue = 0) => Get(hash, defaultValue);
     public string GetString(string name, string defaultValue = "") => Get(name.GetStableHashCode(), defaultValue);
@@ -133,8 +130,6 @@ public class ZPackage
         return m_stream.ToArray();
     }
 
-    public void SetPos(int pos) => m_stream.Position = pos;
-    public int Size() => (int)m_stream.Length;
 
     /// <summary>Writes RPC arguments as the wire carries them.</summary>
     internal void WriteArgs(object[] args)
@@ -171,7 +166,6 @@ public class ZPackage
 public class ZNetPeer
 {
     public long m_uid;
-    public string m_playerName = "";
     public ZNet m_net;
 }
 
@@ -191,9 +185,6 @@ public class ZRoutedRpc
 
     public void Register<T>(string name, Action<long, T> f) =>
         m_functions[name.GetStableHashCode()] = (sender, pkg) => f(sender, (T)pkg.Read(typeof(T)));
-
-    public void Register<T, U>(string name, Action<long, T, U> f) =>
-        m_functions[name.GetStableHashCode()] = (sender, pkg) => f(sender, (T)pkg.Read(typeof(T)), (U)pkg.Read(typeof(U)));
 
     public void InvokeRoutedRPC(string methodName, params object[] parameters) =>
         InvokeRoutedRPC(Everybody, methodName, parameters);
@@ -305,7 +296,6 @@ public class ZNetView : MonoBehaviour
 {
     public static bool m_forceDisableInit;
 
-    public bool m_persistent = true;
     private ZDO m_zdo;
     private readonly Dictionary<string, Delegate> m_functions = new Dictionary<string, Delegate>();
 

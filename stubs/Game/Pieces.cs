@@ -18,7 +18,6 @@ public class EffectList
         public int m_variant = -1;
         public bool m_attach;
         public bool m_follow;
-        public bool m_inheritParentRotation;
         public bool m_scale;
     }
 
