@@ -38,6 +38,18 @@ public class GlowTests : InGame
     }
 
     [Fact]
+    public void An_oiled_sword_on_the_back_glows()
+    {
+        Wield("SwordIron");
+        Use(Flask("leech"));
+        Me.HideHandItems();
+        Wait(1f, 0.1f);
+
+        Transform back = Me.GetComponent<VisEquipment>().m_backMelee.Find("attach(Clone)");
+        Assert.True(back.Find("melvorio_oilglow").GetComponent<ParticleSystem>().isPlaying);
+    }
+
+    [Fact]
     public void An_oiled_item_on_the_ground_glows()
     {
         ItemDrop.ItemData sword = Wield("SwordIron");

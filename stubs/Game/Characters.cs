@@ -300,6 +300,16 @@ public class Humanoid : Character
         SetupVisEquipment();
     }
 
+    /// <summary>Puts what the hands hold on the back.</summary>
+    public void HideHandItems()
+    {
+        m_hiddenRightItem = m_rightItem;
+        m_hiddenLeftItem = m_leftItem;
+        m_rightItem = null;
+        m_leftItem = null;
+        SetupVisEquipment();
+    }
+
     protected void SetupVisEquipment()
     {
         if (m_visEquipment == null) return;
