@@ -7,8 +7,6 @@ namespace WeaponOils.Tests;
 // Job 4: one oil base per oil at the cauldron, at the oil's level and cost, hidden until its boss has fallen.
 public class BaseTests : InGame
 {
-    private static Recipe BaseRecipe(string id) => ObjectDB.instance.m_recipes.Single(r => r.m_item.name == "melvorio_oilbase_" + id);
-
     private CraftingStation Cauldron(int level)
     {
         CraftingStation cauldron = World.Spawn("piece_cauldron", Me.transform.position + Vector3.forward).GetComponent<CraftingStation>();

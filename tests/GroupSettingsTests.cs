@@ -24,8 +24,7 @@ public class GroupSettingsTests : InGame
     }
 
     private static bool PressInMenu() =>
-        ObjectDB.instance.GetItemPrefab("Hammer").GetComponent<ItemDrop>().m_itemData.m_shared.m_buildPieces
-            .GetAvailablePieces().Any(p => p.m_name == OilPress.PieceName);
+        HammerTable.GetAvailablePieces().Any(p => p.m_name == OilPress.PieceName);
 
     private string OwnFile() => File.ReadAllText(Path.Combine(Dir, Plugin.Guid + ".cfg"));
 

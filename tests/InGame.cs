@@ -58,6 +58,11 @@ public abstract class InGame : IDisposable
     /// <summary>Using an item from the inventory, as the player does.</summary>
     protected void Use(ItemDrop.ItemData item) => Me.UseItem(Me.GetInventory(), item, true);
 
+    /// <summary>The hammer's build menu, where the press is offered.</summary>
+    protected static PieceTable HammerTable => ObjectDB.instance.GetItemPrefab("Hammer").GetComponent<ItemDrop>().m_itemData.m_shared.m_buildPieces;
+
+    protected static Recipe BaseRecipe(string id) => ObjectDB.instance.m_recipes.Single(r => r.m_item.name == "melvorio_oilbase_" + id);
+
     protected static string LastMessage => MessageHud.Shown.LastOrDefault();
 
     protected static bool Logged(string part) => BepInEx.Logging.Logger.Lines.Any(l => l.Contains(part));

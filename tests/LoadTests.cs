@@ -33,7 +33,7 @@ public class LoadTests : InGame
         }
         GameObject press = ZNetScene.instance.GetPrefab(OilPress.PrefabName);
         Assert.Equal(12, press.GetComponent<Fermenter>().m_conversion.Count);
-        Assert.Contains(press, ObjectDB.instance.GetItemPrefab("Hammer").GetComponent<ItemDrop>().m_itemData.m_shared.m_buildPieces.m_pieces);
+        Assert.Contains(press, HammerTable.m_pieces);
         Assert.Contains(ObjectDB.instance.m_StatusEffects, e => e.name == OilChill.Name);
         Assert.DoesNotContain(BepInEx.Logging.Logger.Lines, l => l.Contains("[Error") || l.Contains("[Warning"));
     }

@@ -10,8 +10,7 @@ public class PressTests : InGame
     private Fermenter Build()
     {
         World.Spawn("piece_workbench", Me.transform.position + Vector3.right);
-        Piece press = ObjectDB.instance.GetItemPrefab("Hammer").GetComponent<ItemDrop>().m_itemData.m_shared.m_buildPieces
-            .GetAvailablePieces().Single(p => p.m_name == OilPress.PieceName);
+        Piece press = HammerTable.GetAvailablePieces().Single(p => p.m_name == OilPress.PieceName);
         foreach (Piece.Requirement req in press.m_resources) Give(req.m_resItem.name, req.m_amount);
         GameObject placed = Me.PlacePiece(press, Me.transform.position + Vector3.forward * 2f, Quaternion.identity);
         Assert.NotNull(placed);

@@ -42,7 +42,7 @@ public class ReloadTests : InGame
         Assert.Equal(ObjectDB.instance.m_items.Count, ObjectDB.instance.m_items.Select(i => i.name).Distinct().Count());
         Assert.Equal(ObjectDB.instance.m_recipes.Count, ObjectDB.instance.m_recipes.Select(r => r.name).Distinct().Count());
         Assert.Single(ObjectDB.instance.m_StatusEffects, e => e.name == OilChill.Name);
-        Assert.Single(ObjectDB.instance.GetItemPrefab("Hammer").GetComponent<ItemDrop>().m_itemData.m_shared.m_buildPieces.m_pieces,
+        Assert.Single(HammerTable.m_pieces,
             p => p.name == OilPress.PrefabName);
     }
 }

@@ -8,7 +8,6 @@ namespace WeaponOils.Tests;
 public class SettingsTests : InGame
 {
     private static Piece Press => OilPress.Prefab.GetComponent<Piece>();
-    private static Recipe BaseRecipe(string id) => ObjectDB.instance.m_recipes.Single(r => r.m_item.name == "melvorio_oilbase_" + id);
     private static string Cost(Piece.Requirement[] resources) =>
         string.Join(", ", resources.Select(r => r.m_resItem.name + ":" + r.m_amount));
 

@@ -356,7 +356,6 @@ public class ZNetScene : MonoBehaviour
 
     internal void AddInstance(ZDO zdo, ZNetView view) => m_instances[zdo] = view;
     internal void RemoveInstance(ZDO zdo) => m_instances.Remove(zdo);
-    public IEnumerable<ZNetView> Instances() => new List<ZNetView>(m_instances.Values);
 }
 
 public static class Utils
