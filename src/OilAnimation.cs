@@ -128,9 +128,11 @@ namespace WeaponOils
             // Any grip slide left over from an earlier gesture is undone before the new one
             // starts.
             RestGrip(pose);
-            // -1 means undecided. The IK pass fills these in on the first frame that needs them.
+            // -1 means undecided. The IK pass fills these in on the first frame that needs them,
+            // and Sledge with Upright, so a palms or dual gesture never keeps a sledge's timing.
             pose.Dual = -1;
             pose.Upright = -1;
+            pose.Sledge = false;
             pose.ShoulderPlanned = false;
             pose.LeftPlanned = false;
             pose.Squared = false;
@@ -724,7 +726,7 @@ namespace WeaponOils
                 // From here on, all dual offsets use the facing corrected by the twist.
                 frame = pose.DualFacing;
 
-                float eased = Ease((Time.time - pose.Start - LiftTime) / SweepTime);
+                float eased = Ease((Time.time - pose.Start - LiftOf(pose)) / SweepTime);
                 Vector3 home = anchor + frame * (BlockRight + Lower);
                 // The left hand starts 0.14 m further in and draws out to the block position as
                 // the sweep eases.

@@ -174,6 +174,9 @@ namespace Melvorio.Shared
             {
                 case 'n': return "\n";
                 case 't': return "\t";
+                case 'r': return "\r";
+                case 'b': return "\b";
+                case 'f': return "\f";
                 case 'u': return ((char)Convert.ToInt32(c.Substring(1), 16)).ToString();
                 default: return c; // \" and \\ come out plain
             }
