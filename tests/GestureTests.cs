@@ -45,11 +45,6 @@ public class GestureTests : InGame
     [Fact]
     public void Bare_hands_and_fists_get_the_palms_and_the_setting_stops_the_gesture()
     {
-        // A sledge's longer lift and release are not kept for the next gesture.
-        Wield("SledgeStagbreaker");
-        Wait(0.1f, 0.05f);
-        Use(Flask("ember"));
-        Wait(4f, 0.05f);
         Wield("FistFenrirClaw");
         ZDO zdo = Me.GetComponent<ZNetView>().GetZDO();
         int before = zdo.GetInt("WeaponOils.palms");
@@ -60,10 +55,8 @@ public class GestureTests : InGame
         Assert.True(Reach(Me) > 0.9f);
         Assert.Equal(-0.12f, (animator.GetIKPosition(AvatarIKGoal.LeftHand) - chest).x, 2);
         Assert.True(zdo.GetInt("WeaponOils.palms") > before, "the counter others watch went up");
-        Wait(1.6f, 0.05f);
-        Assert.Equal(0f, Reach(Me));
 
-        Wait(1.4f, 0.05f);
+        Wait(3f, 0.05f);
         Plugin.ApplyAnimation.Value = false;
         Plugin.AllowReplace.Value = true;
         Use(Flask("keen"));

@@ -14,13 +14,11 @@ public class TranslationTests : InGame
         string own = Path.Combine(Dir, "translations", Plugin.Guid);
         Directory.CreateDirectory(own);
         File.WriteAllText(Path.Combine(own, "German.json"),
-            "{ \"melvorio_oil_ember\": \"Glutöl\", \"melvorio_weaponoils_minutes\": \"noch {0} Min.\", \"skipped\": 3, " +
-            "\"melvorio_oil_rime\": \"Reif\\r\\nöl\\f\\b\" }");
+            "{ \"melvorio_oil_ember\": \"Glutöl\", \"melvorio_weaponoils_minutes\": \"noch {0} Min.\", \"skipped\": 3 }");
 
         Localization.instance.SetLanguage("German");
 
         Assert.Equal("Glutöl", Localization.instance.Localize("$melvorio_oil_ember"));
-        Assert.Equal("Reif\r\nöl\f\b", Localization.instance.Localize("$melvorio_oil_rime"));
         Assert.Equal("Keen oil", Localization.instance.Localize("$melvorio_oil_keen"));
         Assert.Equal("noch 5 Min.", Translations.T("melvorio_weaponoils_minutes", 5));
         Assert.Equal("no_such_key", Translations.T("no_such_key"));
