@@ -201,16 +201,14 @@ namespace WeaponOils
                     Play(pose, false);
                 }
 
+                int palmsValue = zDO.GetInt(PalmsKey);
+                // The palms counter is tracked separately, so one kind of gesture never
+                // triggers the other.
+                bool palmsStarted = pose.SeenPalms >= 0 && palmsValue != pose.SeenPalms;
+                pose.SeenPalms = palmsValue;
+                if (palmsStarted && Plugin.ApplyAnimation.Value)
                 {
-                    int palmsValue = zDO.GetInt(PalmsKey);
-                    // The palms counter is tracked separately, so one kind of gesture never
-                    // triggers the other.
-                    bool palmsStarted = pose.SeenPalms >= 0 && palmsValue != pose.SeenPalms;
-                    pose.SeenPalms = palmsValue;
-                    if (palmsStarted && Plugin.ApplyAnimation.Value)
-                    {
-                        Play(pose, true);
-                    }
+                    Play(pose, true);
                 }
             }
 
@@ -592,7 +590,7 @@ namespace WeaponOils
                     // 0.95 for atgeirs and 0.6 for the other hafted weapons. For a sledge with
                     // Ahead 1.3 the choke is 0.7 and SledgeAhead is 0.6.
                     pose.Choke = !atgeir ? 0f : pose.Atgeir ? Mathf.Clamp(ahead - 0.95f, 0f, 1f) :
-                        pose.Sledge ? Mathf.Clamp(ahead - 0.6f, 0f, 1f) : Mathf.Clamp(ahead - 0.6f, 0f, 1f);
+                        Mathf.Clamp(ahead - 0.6f, 0f, 1f);
                     pose.SledgeAhead = ahead - pose.Choke;
                     pose.Greatsword = state == ItemDrop.ItemData.AnimationState.Greatsword;
                     pose.TwoBlade = (pose.Greatsword ? GreatswordBlade : HaftBlade).normalized;
@@ -609,7 +607,6 @@ namespace WeaponOils
                 Vector3 hand = chest + flat * (shouldered ? GreatswordRight :
                     pose.Sledge ? SledgeHand : new Vector3(0.22f, -0.12f, 0.30f));
 
-                Quaternion heldFacing = flat;
                 Vector3 heldBlade;
                 if (!shouldered)
                 {
@@ -623,7 +620,7 @@ namespace WeaponOils
 
                 // The blade direction is stored in world space. TurnRight and TurnLeftOnHaft aim
                 // along it.
-                Vector3 direction = heldFacing * heldBlade;
+                Vector3 direction = flat * heldBlade;
                 pose.Blade = direction;
                 // The left hand reaches along the weapon in time with the sweep.
                 float eased = Ease((Time.time - pose.Start - LiftOf(pose)) / SweepTime);

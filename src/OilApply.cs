@@ -175,7 +175,7 @@ internal static class OilApply
             try
             {
                 ItemDrop.ItemData weapon = __instance.GetCurrentWeapon();
-                if (weapon == null || !OilState.CanApply(weapon, out string reason))
+                if (weapon == null || !OilState.CanApply(weapon, out _))
                 {
                     // CanOil tells a weapon that can never take oil apart from one that is blocked
                     // only because it is already oiled.

@@ -183,7 +183,7 @@ namespace WeaponOils
             // A new particle system may already be running. It is stopped and cleared first so the
             // settings below are made on an idle emitter, and nothing plays until Shed starts it.
             _particles.Stop(true, ParticleSystemStopBehavior.StopEmittingAndClear);
-            ((ParticleSystemRenderer)emitter.GetComponent<ParticleSystemRenderer>()).sharedMaterial = borrowed;
+            emitter.GetComponent<ParticleSystemRenderer>().sharedMaterial = borrowed;
 
             ParticleSystem.MainModule main = _particles.main;
             main.loop = true;

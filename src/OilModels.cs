@@ -298,8 +298,7 @@ namespace WeaponOils
         /// </summary>
         private static Color Saturated(Color c)
         {
-            float h, s, v;
-            Color.RGBToHSV(c, out h, out s, out v);
+            Color.RGBToHSV(c, out float h, out float s, out float v);
             return Color.HSVToRGB(h, Mathf.Clamp01(s * 1.5f + 0.25f), Mathf.Clamp01(v * 0.95f));
         }
 
@@ -313,10 +312,9 @@ namespace WeaponOils
         {
             var key = ColorUtility.ToHtmlStringRGB(colour) + gloss.ToString("0.00")
                 + glow.ToString("0.0");
-            Material m;
             // Unity objects that were destroyed compare equal to null, so a destroyed cached entry
             // is rebuilt here instead of being returned.
-            if (Materials.TryGetValue(key, out m) && m != null)
+            if (Materials.TryGetValue(key, out Material m) && m != null)
                 return m;
             m = new Material(basis) { name = "melvorio_oil_" + key, color = colour };
             if (m.HasProperty("_MainTex"))
@@ -516,8 +514,7 @@ namespace WeaponOils
                 var k = verts[i] * 100000f;
                 var cell = new Vector3Int(Mathf.RoundToInt(k.x), Mathf.RoundToInt(k.y),
                     Mathf.RoundToInt(k.z));
-                List<int> g;
-                if (!groups.TryGetValue(cell, out g))
+                if (!groups.TryGetValue(cell, out List<int> g))
                     groups[cell] = g = new List<int>();
                 g.Add(i);
             }

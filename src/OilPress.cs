@@ -91,8 +91,7 @@ namespace WeaponOils
             // complete conversions.
             foreach (OilDef def in OilDefs.All)
             {
-                GameObject @base, oil;
-                if (OilItems.Bases.TryGetValue(def.Id, out @base) && OilItems.Oils.TryGetValue(def.Id, out oil))
+                if (OilItems.Bases.TryGetValue(def.Id, out GameObject @base) && OilItems.Oils.TryGetValue(def.Id, out GameObject oil))
                     Content.Conversion(Prefab, @base, oil, 10f, Plugin.OilsPerBatch.Value);
             }
         }

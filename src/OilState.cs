@@ -33,10 +33,9 @@ namespace WeaponOils
                 return;
             foreach (string key in new[] { IdKey, UntilKey })
             {
-                string value;
                 // Missing keys are skipped; keys already on the target are overwritten, not
                 // cleared.
-                if (from.m_customData.TryGetValue(key, out value))
+                if (from.m_customData.TryGetValue(key, out string value))
                     to.m_customData[key] = value;
             }
         }
@@ -56,9 +55,8 @@ namespace WeaponOils
                 refusal = "$melvorio_weaponoils_not_melee";
                 return false;
             }
-            float secondsLeft;
             // Calling Active here also clears an expired coating, which counts as no oil.
-            if (Active(weapon, out secondsLeft) != null && !Plugin.AllowReplace.Value)
+            if (Active(weapon, out _) != null && !Plugin.AllowReplace.Value)
             {
                 refusal = "$melvorio_weaponoils_already_oiled";
                 return false;
@@ -79,15 +77,12 @@ namespace WeaponOils
                 return OilHands.Active(Player.m_localPlayer, out secondsLeft);
             }
 
-            string id;
-            if (weapon == null || !weapon.m_customData.TryGetValue(IdKey, out id))
+            if (weapon == null || !weapon.m_customData.TryGetValue(IdKey, out string id))
                 return null;
 
-            string until;
-            double end;
             // A missing or unreadable time, or one already passed, clears the coating.
-            if (!weapon.m_customData.TryGetValue(UntilKey, out until)
-                || !double.TryParse(until, NumberStyles.Float, CultureInfo.InvariantCulture, out end)
+            if (!weapon.m_customData.TryGetValue(UntilKey, out string until)
+                || !double.TryParse(until, NumberStyles.Float, CultureInfo.InvariantCulture, out double end)
                 || end <= Now)
             {
                 Clear(weapon);

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using BepInEx;
 using BepInEx.Configuration;
 using HarmonyLib;
@@ -148,8 +149,8 @@ public class Plugin : BaseUnityPlugin
         // the new prefabs, found by name, with bases searched before oils.
         if (ZNetScene.instance != null)
         {
-            ItemReload.Repoint(name => System.Linq.Enumerable.FirstOrDefault(
-                System.Linq.Enumerable.Concat(OilItems.Bases.Values, OilItems.Oils.Values), o => o.name == name));
+            ItemReload.Repoint(name =>
+                OilItems.Bases.Values.Concat(OilItems.Oils.Values).FirstOrDefault(o => o.name == name));
         }
         OilPress.Register(ZNetScene.instance);
         StatusEffects.Register();

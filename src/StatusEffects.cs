@@ -381,7 +381,7 @@ internal static class StatusEffects
     {
         List<object[]> carried = AppDomain.CurrentDomain.GetData(CarryKey) as List<object[]>;
         // With make false, this returns null when nothing was ever stored.
-        if (carried == null & make)
+        if (carried == null && make)
         {
             carried = new List<object[]>();
             AppDomain.CurrentDomain.SetData(CarryKey, carried);
