@@ -73,14 +73,14 @@ namespace WeaponOils
                 return;
             }
 
-            ZNetView zNet = player.GetComponent<ZNetView>();
+            ZNetView view = player.GetComponent<ZNetView>();
             // Only the owner writes to the ZDO. Other clients learn of the gesture through Update,
             // not through this call.
-            if (zNet != null && zNet.IsValid() && zNet.IsOwner())
+            if (view != null && view.IsValid() && view.IsOwner())
             {
                 // Pre-increment means the first value written is 1, so it differs from an unset
                 // key that reads back as 0.
-                zNet.GetZDO().Set(Key, ++_counter);
+                view.GetZDO().Set(Key, ++_counter);
             }
 
             if (Plugin.ApplyAnimation.Value)
@@ -101,10 +101,10 @@ namespace WeaponOils
                 return;
             }
 
-            ZNetView zNet = player.GetComponent<ZNetView>();
-            if (zNet != null && zNet.IsValid() && zNet.IsOwner())
+            ZNetView view = player.GetComponent<ZNetView>();
+            if (view != null && view.IsValid() && view.IsOwner())
             {
-                zNet.GetZDO().Set(PalmsKey, ++_palmsCounter);
+                view.GetZDO().Set(PalmsKey, ++_palmsCounter);
             }
 
             if (Plugin.ApplyAnimation.Value)
@@ -184,14 +184,14 @@ namespace WeaponOils
                     continue;
                 }
 
-                ZDO zDO = other.GetComponent<ZNetView>()?.GetZDO();
-                if (zDO == null)
+                ZDO zdo = other.GetComponent<ZNetView>()?.GetZDO();
+                if (zdo == null)
                 {
                     continue;
                 }
 
                 Pose pose = PoseOf(other);
-                int value = zDO.GetInt(Key);
+                int value = zdo.GetInt(Key);
                 // Seen starts at -1, so the first read only records a baseline. A player who comes
                 // into view with an old counter does not replay an old gesture.
                 bool started = pose.Seen >= 0 && value != pose.Seen;
@@ -201,7 +201,7 @@ namespace WeaponOils
                     Play(pose, false);
                 }
 
-                int palmsValue = zDO.GetInt(PalmsKey);
+                int palmsValue = zdo.GetInt(PalmsKey);
                 // The palms counter is tracked separately, so one kind of gesture never
                 // triggers the other.
                 bool palmsStarted = pose.SeenPalms >= 0 && palmsValue != pose.SeenPalms;
@@ -582,14 +582,14 @@ namespace WeaponOils
                     pose.Sledge = state == ItemDrop.ItemData.AnimationState.TwoHandedClub;
                     // Two-handed axes, clubs and atgeirs all count here as hafted weapons that may
                     // be choked up.
-                    bool atgeir = state is ItemDrop.ItemData.AnimationState.TwoHandedAxe or
+                    bool hafted = state is ItemDrop.ItemData.AnimationState.TwoHandedAxe or
                         ItemDrop.ItemData.AnimationState.TwoHandedClub or ItemDrop.ItemData.AnimationState.Atgeir;
                     pose.Atgeir = state == ItemDrop.ItemData.AnimationState.Atgeir;
                     float ahead = glow.Ahead();
                     // Choke is how far past a set reach the weapon extends, clamped to 0..1 m:
                     // 0.95 for atgeirs and 0.6 for the other hafted weapons. For a sledge with
                     // Ahead 1.3 the choke is 0.7 and SledgeAhead is 0.6.
-                    pose.Choke = !atgeir ? 0f : pose.Atgeir ? Mathf.Clamp(ahead - 0.95f, 0f, 1f) :
+                    pose.Choke = !hafted ? 0f : pose.Atgeir ? Mathf.Clamp(ahead - 0.95f, 0f, 1f) :
                         Mathf.Clamp(ahead - 0.6f, 0f, 1f);
                     pose.SledgeAhead = ahead - pose.Choke;
                     pose.Greatsword = state == ItemDrop.ItemData.AnimationState.Greatsword;
@@ -858,15 +858,15 @@ namespace WeaponOils
                 Quaternion glance = Quaternion.FromToRotation(forward, toward.normalized);
                 // The head turns at most 85% of the way toward the target. With a neck, each bone
                 // takes half of that.
-                float toward2 = weight * 0.85f;
+                float turn = weight * 0.85f;
                 if (neck != null)
                 {
-                    neck.rotation = Quaternion.Slerp(Quaternion.identity, glance, toward2 * 0.5f) * neck.rotation;
-                    head.rotation = Quaternion.Slerp(Quaternion.identity, glance, toward2 * 0.5f) * head.rotation;
+                    neck.rotation = Quaternion.Slerp(Quaternion.identity, glance, turn * 0.5f) * neck.rotation;
+                    head.rotation = Quaternion.Slerp(Quaternion.identity, glance, turn * 0.5f) * head.rotation;
                 }
                 else
                 {
-                    head.rotation = Quaternion.Slerp(Quaternion.identity, glance, toward2) * head.rotation;
+                    head.rotation = Quaternion.Slerp(Quaternion.identity, glance, turn) * head.rotation;
                 }
             }
 

@@ -495,7 +495,7 @@ namespace WeaponOils
             // the part that is longest, in the prop's own terms
             MeshFilter tip = null;
             Matrix4x4 local = Matrix4x4.identity;
-            int world = 0;
+            int meshAxis = 0;
             float reach = 0f;
             foreach (MeshFilter filter in GetComponentsInChildren<MeshFilter>())
             {
@@ -505,21 +505,21 @@ namespace WeaponOils
                 }
                 // Maps the mesh's own space into this transform's space, so spans from different
                 // child meshes can be compared.
-                Matrix4x4 M = transform.worldToLocalMatrix * filter.transform.localToWorldMatrix;
+                Matrix4x4 meshToGlow = transform.worldToLocalMatrix * filter.transform.localToWorldMatrix;
                 Vector3 size = filter.sharedMesh.bounds.size;
                 for (int i = 0; i < 3; i++)
                 {
                     Vector3 a = Vector3.zero;
                     a[i] = size[i];
-                    float span = M.MultiplyVector(a).magnitude;
+                    float span = meshToGlow.MultiplyVector(a).magnitude;
                     // Keeps the single longest mesh axis across every mesh. Its mesh, matrix and
                     // axis index define the shaft.
                     if (span > reach)
                     {
                         reach = span;
                         tip = filter;
-                        local = M;
-                        world = i;
+                        local = meshToGlow;
+                        meshAxis = i;
                     }
                 }
             }
@@ -532,7 +532,7 @@ namespace WeaponOils
             }
 
             Vector3 ray = Vector3.zero;
-            ray[world] = 1f;
+            ray[meshAxis] = 1f;
             Vector3 along = local.MultiplyVector(ray).normalized; // the shaft is the prop's own axis, not the bone's
             Bounds tb = tip.sharedMesh.bounds;
             float far = float.MinValue, near = float.MaxValue;

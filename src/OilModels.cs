@@ -106,11 +106,11 @@ namespace WeaponOils
         private static void AddCharm(GameObject root, BiomeLook look, Material basis,
             int layer, Vector3 from, Vector3 at, float tilt, float size, System.Random rnd)
         {
-            var cat = Mat(basis, look.Cord, 0.05f);
+            var cord = Mat(basis, look.Cord, 0.05f);
             // A thread of unit height, y 0 to 1, so scaling y by the drop length makes it span
             // exactly from `from` to `at`.
             var hang = Add(root, "hang", Lathe(new[] { V(0f, 0f), V(0.0018f, 0f),
-                V(0.0018f, 1f), V(0f, 1f) }, 5), cat, layer, from);
+                V(0.0018f, 1f), V(0f, 1f) }, 5), cord, layer, from);
             var drop = at - from;
             hang.transform.localRotation = Quaternion.FromToRotation(Vector3.up,
                 drop.normalized);
