@@ -319,7 +319,7 @@ namespace WeaponOils
                 toward = hand.forward;
             }
             // The burst sits 0.21 along the chosen direction from the hand bone.
-            glow.position = hand.position + toward * 0.21000001f;
+            glow.position = hand.position + toward * 0.21f;
             glow.rotation = Quaternion.LookRotation(toward);
             return glow.position;
         }

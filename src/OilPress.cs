@@ -33,7 +33,7 @@ namespace WeaponOils
         private const float Shrink = 0.41f;
 
         /// <summary>
-        /// How far the ram moves; it is not used here and is left to PressAnimator.
+        /// How far the ram moves; PressAnimator moves it.
         /// </summary>
         internal const float RamTravel = 0.2f;
 
@@ -117,7 +117,7 @@ namespace WeaponOils
             f.m_fermentationDuration = Plugin.PressMinutes.Value * 60f;
         }
 
-        // For Plugin.Unload: take the press out of the build menu.
+        // For Plugin.OnDestroy: take the press out of the build menu.
         public static void Unload() => PieceReload.UnloadPiece(Prefab, _table);
 
         /// <summary>
@@ -296,7 +296,7 @@ namespace WeaponOils
                 Cylinder(frame, "foot_band", foot + up * 0.1f, tilt, 0.05f, radius * 1.4f, iron);
                 Cylinder(frame, "joint_band_low", foot + up * 1.1f, tilt, 0.045f, radius * 1.4f, iron);
                 // Just under the shortest post's top of 1.3.
-                Cylinder(frame, "joint_band_high", foot + up * 1.2850001f, tilt, 0.045f, radius * 1.4f, iron);
+                Cylinder(frame, "joint_band_high", foot + up * 1.285f, tilt, 0.045f, radius * 1.4f, iron);
                 // The beam is attached at 1.2 along each post, below where the post ends.
                 tops[i] = foot + up * 1.2f;
             }

@@ -42,7 +42,7 @@ namespace WeaponOils
             }
         }
 
-        // For Plugin.Unload. Only the build menu (every table the piece was ever in) — and
+        // For OilPress.Unload. Only the build menu (every table the piece was ever in) — and
         // deliberately NOT the scene's name→prefab registry, which placed pieces still need.
         public static void UnloadPiece(GameObject prefab, PieceTable table)
         {

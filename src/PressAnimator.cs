@@ -54,8 +54,8 @@ internal sealed class PressAnimator : MonoBehaviour
         _depth = _depth < 0f ? _target
             : _target > _depth ? Mathf.MoveTowards(_depth, _target, step * 0.1f)
             : Mathf.MoveTowards(_depth, _target, step);
-        // At full depth (1), the ram is 0.2 lower and turned 540 degrees (1.5 turns).
-        _ram.localPosition = new Vector3(0f, -0.2f * _depth, 0f);
+        // At full depth (1), the ram is RamTravel (0.2) lower and turned 540 degrees (1.5 turns).
+        _ram.localPosition = new Vector3(0f, -OilPress.RamTravel * _depth, 0f);
         _ram.localRotation = Quaternion.Euler(0f, 360f * TurnsAtTheBottom * _depth, 0f);
     }
 
