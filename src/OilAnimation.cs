@@ -759,59 +759,59 @@ namespace WeaponOils
         {
             private static void Postfix(CharacterAnimEvent __instance)
             {
-            // This runs after IK has set the hands, and only for poses whose hands are currently
-            // on.
-            if (Poses.Count == 0)
-            {
-                return;
-            }
-
-            Player holder = AnimCharacter(__instance) as Player;
-            if (holder == null || !Poses.TryGetValue(holder, out Pose pose) || !pose.HandsOn)
-            {
-                return;
-            }
-
-            float weight = Weight(pose);
-            if (weight <= 0f)
-            {
-                return;
-            }
-
-            Animator animator = AnimatorField?.GetValue(__instance) as Animator;
-            if (animator == null)
-            {
-                return;
-            }
-
-            if (pose.Palms)
-            {
-                if (TurnPalms(animator, pose, weight))
+                // This runs after IK has set the hands, and only for poses whose hands are currently
+                // on.
+                if (Poses.Count == 0)
                 {
-                    TurnHead(animator, pose, weight);
+                    return;
                 }
 
-                return;
-            }
-
-            if (pose.Dual == 1)
-            {
-                if (TurnDual(animator, pose, weight))
+                Player holder = AnimCharacter(__instance) as Player;
+                if (holder == null || !Poses.TryGetValue(holder, out Pose pose) || !pose.HandsOn)
                 {
-                    TurnHead(animator, pose, weight);
+                    return;
                 }
 
-                return;
-            }
+                float weight = Weight(pose);
+                if (weight <= 0f)
+                {
+                    return;
+                }
 
-            GameObject model = OilGlow.RightHandModelOf(AnimVisField?.GetValue(__instance) as VisEquipment);
-            OilGlow glow = model != null ? model.GetComponent<OilGlow>() : null;
-            if (pose.Choke > 0f && glow != null)
-            {
-                // The grip slides before TurnRight reads the model's axis, so the turn is planned
-                // from the slid position.
-                SlideGrip(model.transform, glow, pose, ReachWeight(pose, weight));
-            }
+                Animator animator = AnimatorField?.GetValue(__instance) as Animator;
+                if (animator == null)
+                {
+                    return;
+                }
+
+                if (pose.Palms)
+                {
+                    if (TurnPalms(animator, pose, weight))
+                    {
+                        TurnHead(animator, pose, weight);
+                    }
+
+                    return;
+                }
+
+                if (pose.Dual == 1)
+                {
+                    if (TurnDual(animator, pose, weight))
+                    {
+                        TurnHead(animator, pose, weight);
+                    }
+
+                    return;
+                }
+
+                GameObject model = OilGlow.RightHandModelOf(AnimVisField?.GetValue(__instance) as VisEquipment);
+                OilGlow glow = model != null ? model.GetComponent<OilGlow>() : null;
+                if (pose.Choke > 0f && glow != null)
+                {
+                    // The grip slides before TurnRight reads the model's axis, so the turn is planned
+                    // from the slid position.
+                    SlideGrip(model.transform, glow, pose, ReachWeight(pose, weight));
+                }
 
                 Transform hand = animator.GetBoneTransform(HumanBodyBones.RightHand);
                 if (hand != null && glow != null &&
