@@ -2,7 +2,7 @@ using Xunit;
 
 namespace WeaponOils.Tests;
 
-// Job 6: using an oil flask coats the held melee weapon; what can't take it refuses and keeps the flask.
+// Using an oil flask coats the held melee weapon; what can't take it refuses and keeps the flask.
 public class ApplyTests : InGame
 {
     [Fact]

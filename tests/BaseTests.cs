@@ -4,7 +4,7 @@ using Xunit;
 
 namespace WeaponOils.Tests;
 
-// Job 4: one oil base per oil at the cauldron, at the oil's level and cost, hidden until its boss has fallen.
+// One oil base per oil at the cauldron, at the oil's level and cost, hidden until its boss has fallen.
 public class BaseTests : InGame
 {
     private CraftingStation Cauldron(int level)

@@ -3,7 +3,7 @@ using Xunit;
 
 namespace WeaponOils.Tests;
 
-// Job 8: an oiled weapon's damage and tooltip.
+// An oiled weapon's damage and tooltip.
 public class DamageTests : InGame
 {
     [Fact]

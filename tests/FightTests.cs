@@ -3,7 +3,7 @@ using Xunit;
 
 namespace WeaponOils.Tests;
 
-// Job 9: what an oil does in a fight.
+// What an oil does in a fight.
 public class FightTests : InGame
 {
     private Character Spawn(string creature) =>

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace WeaponOils.Tests;
 
-// Job 13: the hands coat the weapon (IK), other players see it through the ZDO counter, the sound
+// The hands coat the weapon (IK), other players see it through the ZDO counter, the sound
 // plays at the end of the lift.
 public class GestureTests : InGame
 {

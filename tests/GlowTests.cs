@@ -3,7 +3,7 @@ using Xunit;
 
 namespace WeaponOils.Tests;
 
-// Job 12: oiled items glow in the oil's colour, yours and other players'; the setting turns it off.
+// Oiled items glow in the oil's colour, yours and other players'; the setting turns it off.
 public class GlowTests : InGame
 {
     private static Transform Held(Player player) =>

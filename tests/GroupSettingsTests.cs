@@ -8,7 +8,7 @@ using Xunit;
 
 namespace WeaponOils.Tests;
 
-// Job 3: a server's synced settings reach the client and win there, without touching the client's file.
+// A server's synced settings reach the client and win there, without touching the client's file.
 public class GroupSettingsTests : InGame
 {
     private readonly ZNet _server;

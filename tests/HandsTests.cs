@@ -3,7 +3,7 @@ using Xunit;
 
 namespace WeaponOils.Tests;
 
-// Job 7: an oil used with nothing held coats the hands, kept on the player; fists are weapons of their own.
+// An oil used with nothing held coats the hands, kept on the player; fists are weapons of their own.
 public class HandsTests : InGame
 {
     [Fact]

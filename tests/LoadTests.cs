@@ -5,7 +5,7 @@ using Xunit;
 
 namespace WeaponOils.Tests;
 
-// Job 1: loading at game start, and registering when the world comes up.
+// Loading at game start, and registering when the world comes up.
 public class LoadTests : InGame
 {
     public LoadTests() : base(world: false) { }

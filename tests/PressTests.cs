@@ -4,7 +4,7 @@ using Xunit;
 
 namespace WeaponOils.Tests;
 
-// Job 5: the oil press, built from the hammer's table, matures a base into oils.
+// The oil press, built from the hammer's table, matures a base into oils.
 public class PressTests : InGame
 {
     private Fermenter Build()

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace WeaponOils.Tests;
 
-// Job 15: unloading and loading the plug-in again in a running game, as a new build of it.
+// Unloading and loading the plug-in again in a running game, as a new build of it.
 public class ReloadTests : InGame
 {
     [Fact]

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace WeaponOils.Tests;
 
-// Job 2: settings changed after loading take effect; a cost or station with a mistake keeps the last good one.
+// Settings changed after loading take effect; a cost or station with a mistake keeps the last good one.
 public class SettingsTests : InGame
 {
     private static Piece Press => OilPress.Prefab.GetComponent<Piece>();

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace WeaponOils.Tests;
 
-// Job 14: the plug-in's English, a player's own language file over it, and a language change re-applying.
+// The plug-in's English, a player's own language file over it, and a language change re-applying.
 public class TranslationTests : InGame
 {
     [Fact]

@@ -3,7 +3,7 @@ using Xunit;
 
 namespace WeaponOils.Tests;
 
-// Job 11: upgrading an oiled weapon at a station keeps its oil on the upgraded weapon.
+// Upgrading an oiled weapon at a station keeps its oil on the upgraded weapon.
 public class UpgradeTests : InGame
 {
     [Fact]

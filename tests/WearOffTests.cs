@@ -3,7 +3,7 @@ using Xunit;
 
 namespace WeaponOils.Tests;
 
-// Job 10: a coating ends after its time, and the one holding it is told once.
+// A coating ends after its time, and the one holding it is told once.
 public class WearOffTests : InGame
 {
     [Fact]
